@@ -81,7 +81,7 @@ namespace BriraRa.CaseLauncher
         /// <summary>
         /// Parsing is case-insensitive; an unknown name throws ArgumentException.
         /// </summary>
-        public static WatcherConnectorFactory.Watcher Watcher => (WatcherConnectorFactory.Watcher)Enum.Parse(typeof(WatcherConnectorFactory.Watcher), GetConfig("Watcher", nameof(WatcherConnectorFactory.Watcher.NoWatcher)), true);
+        public static WatcherConnectorFactory.Watcher Watcher => (WatcherConnectorFactory.Watcher)Enum.Parse(typeof(WatcherConnectorFactory.Watcher), GetConfig("Watcher", nameof(WatcherConnectorFactory.Watcher.NOWATCHER)), true);
 
         public static string WatcherUrl => GetConfig("WatcherUrl");
 
@@ -89,7 +89,7 @@ namespace BriraRa.CaseLauncher
 
         public static bool CheckCasesDirectly => bool.TryParse(GetConfig("CheckCasesDirectly", "true"), out bool result) ? result : true;
 
-        public static WatcherConnectorFactory.Viewer Viewer => (WatcherConnectorFactory.Viewer)Enum.Parse(typeof(WatcherConnectorFactory.Viewer), GetConfig("Viewer", nameof(WatcherConnectorFactory.Viewer.NoViewer)), true);
+        public static WatcherConnectorFactory.Viewer Viewer => (WatcherConnectorFactory.Viewer)Enum.Parse(typeof(WatcherConnectorFactory.Viewer), GetConfig("Viewer", nameof(WatcherConnectorFactory.Viewer.NOVIEWER)), true);
 
         public static string ViewerUrl => GetConfig("ViewerUrl");
 

@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+
+namespace BriraRa.CaseLauncher
+{
+    /// <summary>
+    /// Writes time-stamped lines to a daily log file in ConfigManager.LogPath. The path is read on
+    /// each write, so messages logged before the configuration is loaded go to the default folder.
+    /// </summary>
+    public sealed class Logger
+    {
+        public static Logger Instance { get; } = new Logger();
+
+        private readonly object padlock = new object();
+
+        private Logger()
+        {
+        }
+
+        public void WriteMessage(string message)
+        {
+            lock (padlock)
+            {
+                string folder = ConfigManager.LogPath;
+                Directory.CreateDirectory(folder);
+                string file = Path.Combine(folder, "CaseLauncher_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+                File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
+            }
+        }
+    }
+}
