@@ -21,10 +21,11 @@ namespace BriraRa.CaseLauncher
         {
             lock (padlock)
             {
+                DateTime now = DateTime.Now;
                 string folder = ConfigManager.LogPath;
                 Directory.CreateDirectory(folder);
-                string file = Path.Combine(folder, "CaseLauncher_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-                File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
+                string file = Path.Combine(folder, "CaseLauncher_" + now.ToString("yyyy-MM-dd") + ".log");
+                File.AppendAllText(file, now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
             }
         }
     }
