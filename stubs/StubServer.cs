@@ -57,7 +57,17 @@ namespace BriraRa.CaseLauncher.Stubs
                     return;
                 }
 
-                Answer(context);
+                // A data file caught half written answers 500, and the server goes on.
+                try
+                {
+                    Answer(context);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine($"{context.Request.Url.PathAndQuery}: {e.Message}");
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
             }
         }
 

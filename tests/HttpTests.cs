@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using BriraRa.CaseLauncher.Connector;
@@ -37,11 +38,20 @@ namespace BriraRa.CaseLauncher.Tests
             return port;
         }
 
+        /// <summary>
+        /// Written beside and renamed over the data file, so that the polling stub never reads it half written.
+        /// </summary>
         private string WriteData(string openOrder)
         {
-            return Setup.Write("stubdata.json", $@"{{ ""OpenOrder"": ""{openOrder}"", ""Token"": ""T0"",
+            string written = Setup.Write("stubdata.new", $@"{{ ""OpenOrder"": ""{openOrder}"", ""Token"": ""T0"",
                 ""Orders"": {{ ""order-1"": [""A-1"", ""1-X"", ""B/2""], ""order-2"": [""C3""] }},
                 ""Config"": {{ ""Viewer"": ""DSS"", ""RPM"": 7, ""LogPath"": ""{Setup.Folder}"" }} }}");
+            string path = Path.Combine(Setup.Folder, "stubdata.json");
+            if (File.Exists(path))
+                File.Replace(written, path, null);
+            else
+                File.Move(written, path);
+            return path;
         }
 
         private class RecordingConnector : ISystemConnector
