@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BriraRa.CaseLauncher.Tests
@@ -39,6 +40,20 @@ namespace BriraRa.CaseLauncher.Tests
                 service.Run();
                 Setup.Eventually(() => Setup.ReadOpenFile() == "Id:[\"D4\"]");
                 service.Stop();
+            }
+        }
+
+        [Fact]
+        public void AWatchedFileDeletedBeforeTheStartDoesNotBlockIt()
+        {
+            string watched = Setup.Write("case.txt", "E5\n");
+            Setup.Configure("Watcher FILE", "WatcherUrl " + watched, "Viewer CMPS");
+            var connector = WatcherConnectorFactory.GetConnector();
+            using (var watcher = WatcherConnectorFactory.GetWatcher())
+            {
+                File.Delete(watched);
+                Assert.True(Task.Run(() => watcher.Run(connector)).Wait(5000));
+                watcher.Stop();
             }
         }
 

@@ -117,8 +117,8 @@ namespace BriraRa.CaseLauncher.Watcher
             // ignored.
             if (e.FullPath.Equals(fileInfo.FullName))
             {
-                // Blocks the watcher thread until the file can be read. GetContent retries on
-                // IOException with no limit.
+                // Blocks the watcher thread until the file can be read. GetContent retries with no
+                // limit while the file is held, and gives up when it is missing.
                 var task = Task.Run<string>(async () => { return await GetContent(); });
                 task.Wait();
                 var newContent = task.Result;
@@ -150,10 +150,10 @@ namespace BriraRa.CaseLauncher.Watcher
                 {
                     content = File.ReadAllText(fileInfo.FullName);
                 }
-                catch (IOException)
+                catch (IOException exc) when (!(exc is FileNotFoundException) && !(exc is DirectoryNotFoundException))
                 {
                     // IOException usually means the writer still holds the file. Retries every 10
-                    // ms until the read succeeds.
+                    // ms until the read succeeds. A missing file or folder is handled below.
                     content = null;
                     await Task.Delay(10);
                 }
