@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using BriraRa.CaseLauncher.Connector;
 using BriraRa.CaseLauncher.Interfaces;
 using BriraRa.CaseLauncher.Stubs;
@@ -88,13 +90,29 @@ namespace BriraRa.CaseLauncher.Tests
                 Setup.Eventually(() => connector.Runs.Count == 1);
                 WriteData("order-2");
                 Setup.Eventually(() => connector.Runs.Count == 2);
-                System.Threading.Thread.Sleep(2500);
+                Thread.Sleep(2500);
                 watcher.Stop();
             }
 
             Assert.Equal(2, connector.Runs.Count);
             Assert.Equal(new[] { "A-1", "1-X", "B2" }, connector.Runs[0].CaseNumbers);
             Assert.Equal(new[] { "C3" }, connector.Runs[1].CaseNumbers);
+        }
+
+        [Fact]
+        public void Http1PollsWithANewRequestUntilItGetsAnAnswer()
+        {
+            Setup.Configure("Watcher HTTP1", $"WatcherUrl {Root}config");
+            // Without Config, the stub answers /config with an empty body.
+            File.Replace(Setup.Write("stubdata.new", "{}"), dataFile, null);
+            var connector = new RecordingConnector();
+            var run = Task.Run(() => WatcherConnectorFactory.GetWatcher().Run(connector));
+            Thread.Sleep(1500);
+            Assert.Empty(connector.Runs);
+
+            WriteData("order-1");
+            Assert.True(run.Wait(5000));
+            Assert.NotNull(Assert.Single(connector.Runs));
         }
 
         [Fact]

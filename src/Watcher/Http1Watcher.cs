@@ -63,17 +63,18 @@ namespace BriraRa.CaseLauncher.Watcher
         {
             CaseInfo info = null;
 
-            var request = GetWebRequest();
-            // The task is started but not awaited, so GetCaseInfo returns info as it is at that
-            // moment.
+            // Polls until a response gives a case info. A request can be sent only once, so each
+            // poll gets a new one.
             var task = Task.Run(async () => 
             {
                 while (info == null)
                 {
+                    var request = GetWebRequest();
                     SendRequest(request, out info);
                     await Task.Delay(1000);
                 }
             });
+            task.Wait();
 
             return info;
         }
