@@ -28,7 +28,7 @@ namespace BriraRa.CaseLauncher
                 {
                     // Either one replacement per group, or one fewer, in which case the last group
                     // is replaced with the empty string.
-                    if (valTR.Count <= 0 || (valTR.Count != valTBR.Count && valTR.Count != (valTBR.Count -1)))
+                    if (valTR.Count != valTBR.Count && valTR.Count != (valTBR.Count -1))
                     {
                         errors.Add("For all values to be replaced have to a value to replace defined. Only for the last no one have to be defined.");
                     }
