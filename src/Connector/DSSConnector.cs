@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -164,12 +165,16 @@ namespace BriraRa.CaseLauncher.Connector
 				string satJson = GetSingleAccessToken();
 
 				// A null token text means the request failed or returned an HTML page, and then no
-				// sat parameter is added.
+				// sat parameter is added; nor for text that is no JSON object.
 				if (satJson != null) {
-					JObject json = JObject.Parse(satJson);
+					try {
+						JObject json = JObject.Parse(satJson);
 
-					if (json.ContainsKey("sat")) {
-						sat = "&sat=" + json.SelectToken("sat")?.ToString();
+						if (json.ContainsKey("sat")) {
+							sat = "&sat=" + json.SelectToken("sat")?.ToString();
+						}
+					} catch (JsonReaderException) {
+						logger.WriteMessage(LanguageManager.GetValue("SatGetError"));
 					}
 				}
 			}
@@ -191,6 +196,7 @@ namespace BriraRa.CaseLauncher.Connector
 				logger.WriteMessage(LanguageManager.GetValue("SatGetError"));
 			}
 
+			client.Dispose();
 			return retval;
 		}
 		private string GetOpt() {
