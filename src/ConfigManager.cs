@@ -251,10 +251,12 @@ namespace BriraRa.CaseLauncher
             // UseDefaultCredentials sends the Windows logon identity, allowing the config server
             // to use integrated authentication. Blocking on Result wraps failures in
             // AggregateException, which the caller catches.
-            HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true });
-            var response = client.GetStringAsync(url);
+            using (HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true }))
+            {
+                var response = client.GetStringAsync(url);
 
-            return response.Result;
+                return response.Result;
+            }
         }
 
         #endregion

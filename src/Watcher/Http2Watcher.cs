@@ -189,6 +189,8 @@ namespace BriraRa.CaseLauncher.Watcher
                 {
                     result = true;
                 }
+
+                response.Result.Dispose();
             }
             catch
             {
