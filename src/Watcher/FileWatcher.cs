@@ -122,7 +122,7 @@ namespace BriraRa.CaseLauncher.Watcher
                 var task = Task.Run<string>(async () => { return await GetContent(); });
                 task.Wait();
                 var newContent = task.Result;
-                if (ConntentIsChanged(newContent))
+                if (ContentIsChanged(newContent))
                 {
                     Logger.Instance.WriteMessage("New content: " + newContent.Replace("\r\n", ", ").Replace("\n", ", "));
 
@@ -172,7 +172,7 @@ namespace BriraRa.CaseLauncher.Watcher
             return content.Replace("\r\n", "\n").Replace("\r", "\n");
         }
 
-        private bool ConntentIsChanged(string content)
+        private bool ContentIsChanged(string content)
         {
             // String hashes can collide. A new content with the same hash would be treated as
             // unchanged.
