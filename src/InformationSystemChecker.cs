@@ -22,7 +22,7 @@ namespace BriraRa.CaseLauncher
             switch (infSysStatus)
             {
                 case "testsys":
-                    isOpen = TestMethod();
+                    isOpen = TestSystemIsOpen();
                     break;
                 case "nexusaap":
                     isOpen = NexusAAPIsOpen();
@@ -61,7 +61,7 @@ namespace BriraRa.CaseLauncher
         /// Simulated system: closed for the first 4 calls, open from call 5, then closed again at
         /// call 5000 and the cycle restarts.
         /// </summary>
-        private static bool TestMethod()
+        private static bool TestSystemIsOpen()
         {
             testCount++;
 
