@@ -104,11 +104,11 @@ namespace BriraRa.CaseLauncher
 
                 for (int i = 0; i < valTBR.Count ; i++)
                 {
-                    foreach (string valTRPart in valTBR[i])
+                    foreach (string valTBRPart in valTBR[i])
                     {
                         // Groups are applied in order, so earlier replacements can feed later
                         // ones.
-                        caseNumber = caseNumber.Replace(valTRPart, valTR[i]);
+                        caseNumber = caseNumber.Replace(valTBRPart, valTR[i]);
                     }
                 }
             }
