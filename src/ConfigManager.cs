@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Net.Http;
-using System.Runtime.InteropServices;
 
 namespace BriraRa.CaseLauncher
 {
@@ -171,7 +170,7 @@ namespace BriraRa.CaseLauncher
         /// Returns null when the key is absent and no default is given; callers rely on null
         /// meaning "not configured".
         /// </summary>
-        private static string GetConfig(string key, [Optional] string defaultValue)
+        private static string GetConfig(string key, string defaultValue = null)
         {
             string value = null;
             string keyLower = key.ToLowerInvariant();
@@ -193,8 +192,7 @@ namespace BriraRa.CaseLauncher
 
             if (!File.Exists(file))
             {
-                string errorMessage = string.Format("Config file not exists.");
-                errors.Add(errorMessage);
+                errors.Add("Config file not exists.");
             }
             else
             {
