@@ -330,17 +330,17 @@ namespace BriraRa.CaseLauncher
         /// after, so escapes survive for the caller to unescape. Empty entries are dropped, which
         /// shifts indexes relative to ValuesToReplace.
         /// </summary>
-        private static List<string> GetStringToSplittedList(string value, char seperator)
+        private static List<string> GetStringToSplittedList(string value, char separator)
         {
-            string backslash = "/" + seperator;
+            string escapedSeparator = "/" + separator;
 
-            value = value.Replace("//", "&&").Replace(backslash, "$$");
+            value = value.Replace("//", "&&").Replace(escapedSeparator, "$$");
 
-            string[] splitted = value.Split(new char[] { seperator }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splitted = value.Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < splitted.Length; i++)
             {
-                splitted[i] = splitted[i].Replace("&&", "//").Replace("$$", backslash);
+                splitted[i] = splitted[i].Replace("&&", "//").Replace("$$", escapedSeparator);
             }
 
             return splitted.ToList();
