@@ -182,21 +182,21 @@ namespace BriraRa.CaseLauncher.Connector
 			return sat;
 		}
 		private string GetSingleAccessToken() {
-			var client = new HttpClient();
 			string saturl = url + "opt=sat-create&autologin=" + ConfigManager.AutoLoginToken;
 			string retval = null;
 
-			try {
-				retval = client.GetStringAsync(saturl).Result;
+			using (var client = new HttpClient()) {
+				try {
+					retval = client.GetStringAsync(saturl).Result;
 
-				// An HTML page is treated as no token rather than passed on to the JSON parser.
-				if (retval.StartsWith("<!DOCTYPE html>"))
-					retval = null;
-			} catch {
-				logger.WriteMessage(LanguageManager.GetValue("SatGetError"));
+					// An HTML page is treated as no token rather than passed on to the JSON parser.
+					if (retval.StartsWith("<!DOCTYPE html>"))
+						retval = null;
+				} catch {
+					logger.WriteMessage(LanguageManager.GetValue("SatGetError"));
+				}
 			}
 
-			client.Dispose();
 			return retval;
 		}
 		private string GetOpt() {
